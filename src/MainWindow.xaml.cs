@@ -249,7 +249,7 @@ namespace WpfApplication2
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
             if (listUsers.SelectedIndex != -1 && entries.Count != 0)
-                entries.RemoveAt(listUsers.SelectedIndex);
+                entries.RemoveAt(entries.FindLastIndex(x => x.user.ToLower() == listUsers.SelectedItem.ToString()));
             else
                 MessageBox.Show("Nothing to delete.");
             resetList();
@@ -428,7 +428,7 @@ namespace WpfApplication2
             }
 
             string path = "templates\\" + listTemplates.SelectedItem.ToString();
-            string[] output = new string[listUsers.Items.Count];
+            string[] output = new string[entries.Count];
             string[] tags = new string[28];
             tags[0] = "{{CHARACTER_NAME}}";
             tags[1] = "{{USERNAME}}";
