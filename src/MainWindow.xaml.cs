@@ -90,7 +90,7 @@ namespace WpfApplication2
             boxOutput.Text = "";
             for (int i = 0; i < fields.Length; i++)
                 fields[i].Text = "";
-            currentId = listUsers.SelectedIndex;
+            currentId = listUsers.SelectedIndex == -1 ? -1 : entries.FindLastIndex(x => x.user.ToLower() == listUsers.SelectedItem.ToString());
             resetList();
             formChanged = false;
         }
@@ -187,13 +187,17 @@ namespace WpfApplication2
         private void btnUpdate_Click(object sender, RoutedEventArgs e)
         {
             int id = currentId;
-            if (userDouble(boxUser.Text) && boxUser.Text != entries[id].user)
+            if (id != -1 && userDouble(boxUser.Text) && boxUser.Text != entries[id].user)
             {
                 MessageBox.Show("Error! Username already in use.");
             }
             else if (entries.Count == 0)
             {
                 MessageBox.Show("Error! No entries exist to be updated.");
+            }
+            else if (id == -1)
+            {
+                MessageBox.Show("Nothing to update.");
             }
             else if (!boxChecker())
             {
@@ -249,7 +253,14 @@ namespace WpfApplication2
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
             if (listUsers.SelectedIndex != -1 && entries.Count != 0)
-                entries.RemoveAt(entries.FindLastIndex(x => x.user.ToLower() == listUsers.SelectedItem.ToString()));
+            {
+                int id = entries.FindLastIndex(x => x.user.ToLower() == listUsers.SelectedItem.ToString());
+                entries.RemoveAt(id);
+                if (id < currentId)
+                    currentId--;
+                else if (id == currentId)
+                    currentId = -1;
+            }
             else
                 MessageBox.Show("Nothing to delete.");
             resetList();
@@ -369,6 +380,7 @@ namespace WpfApplication2
         {
             if (radCanon.IsChecked == true || radName.IsChecked == true || radUser.IsChecked == true || radNo.IsChecked == true)
             {
+                entry current = currentId != -1 ? entries[currentId] : null;
                 entries.Sort((e1, e2) =>
                 {
                     int result = -1;
@@ -389,6 +401,7 @@ namespace WpfApplication2
                     }
                     return result;
                 });
+                currentId = entries.IndexOf(current);
             }
             resetList();
         }
