@@ -451,7 +451,7 @@ namespace WpfApplication2
             tags[5] = "{{ICON2}}";
             tags[6] = "{{ICON3}}";
             tags[7] = "{{ICON4}}";
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < fields.Length; i++)
             {
                 tags[i + 8] = "{{FIELD" + (i + 1) + "}}";
                 tags[i + 18] = "{{FIELD" + (i + 1) + "A}}";
@@ -462,7 +462,7 @@ namespace WpfApplication2
 
             for (int t = 0; t < output.Length; t++)
             {
-                string[] values = new string[28];
+                string[] values = new string[tags.Length];
                 string[] icons = entries[t].icons.Split(new char[] { ',' });
                 values[0] = entries[t].name;
                 values[1] = entries[t].user;
@@ -472,7 +472,7 @@ namespace WpfApplication2
                 values[5] = 1 < icons.Length ? icons[1] : "";
                 values[6] = 2 < icons.Length ? icons[2] : "";
                 values[7] = 3 < icons.Length ? icons[3] : "";
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < fields.Length; i++)
                 {
                     values[i + 8] = fieldName[i].Text;
                     values[i + 18] = entries[t].fArray[i].Text;
