@@ -141,7 +141,7 @@ namespace WpfApplication2
                 boxCanon.Background = Brushes.LightGoldenrodYellow;
                 empty++;
             }
-            return empty.Equals(0);
+            return empty == 0;
         }
 
         private void btnAdd_Click(object sender, RoutedEventArgs e)
@@ -463,7 +463,7 @@ namespace WpfApplication2
             for (int t = 0; t < output.Length; t++)
             {
                 string[] values = new string[tags.Length];
-                string[] icons = entries[t].icons.Split(new char[] { ',' });
+                string[] icons = entries[t].icons.Split(',');
                 values[0] = entries[t].name;
                 values[1] = entries[t].user;
                 values[2] = entries[t].canon;
