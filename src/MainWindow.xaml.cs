@@ -218,8 +218,7 @@ namespace WpfApplication2
                     canon = boxCanon.Text,
                     cast = cast,
                     blurb = boxBlurb.Text,
-                    icons = boxIcons.Text,
-                    fArray = fields
+                    icons = boxIcons.Text
                 });
                 entries[id].fArray = new TextBox[fields.Length];
                 for (int i = 0; i < fields.Length; i++)
